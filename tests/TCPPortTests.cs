@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Normevio;
 using Xunit;
 
@@ -70,6 +71,13 @@ namespace Normevio.Tests
             WaitFor(() => port.BytesToRead == 8);
             Assert.Equal(8, port.Read(data, 0, 8));
             Assert.Equal(other, data);
+
+            // A silent peer ends Read after ReadTimeout instead of blocking it for ever.
+            Stopwatch watch = Stopwatch.StartNew();
+            Task<int> silent = Task.Run(() => port.Read(data, 0, 8));
+            WaitFor(() => silent.IsCompleted);
+            Assert.True(watch.ElapsedMilliseconds >= 1500, "timed out after " + watch.ElapsedMilliseconds + " ms");
+            Assert.IsType<IOException>(silent.Exception.InnerException);
             port.Close();
             peer.Close();
         }

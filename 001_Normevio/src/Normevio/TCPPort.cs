@@ -54,8 +54,8 @@ namespace Normevio
             }
             set
             {
-                // Any value below 1511 is stored as 1511. That includes -1, so ReadByte can never
-                // block indefinitely even though IPort documents -1 that way.
+                // Any value below 1511 is stored as 1511. That includes -1, so ReadByte and Read can
+                // never block indefinitely even though IPort documents -1 that way.
                 this.readTimeout = value;
                 if (value < 1511)
                     this.readTimeout = 1511;
@@ -72,8 +72,7 @@ namespace Normevio
             }
             set
             {
-                // The stored value is never applied to the socket or stream, so writes are not
-                // bounded by it.
+                // Write applies the stored value to the socket, where 0 and -1 mean no limit.
                 this._writeTimeout = value;
             }
         }
@@ -148,6 +147,7 @@ namespace Normevio
 			}
             #endregion
 	            
+			this.clientSocket.SendTimeout = this._writeTimeout;
 			networkStream.Write(data, offset, len);
 		}
 
@@ -160,6 +160,7 @@ namespace Normevio
 		/// <returns>The number of bytes read from the port.</returns>
 		public int Read(byte[] data, int offset, int len)
 		{
+		    this.clientSocket.ReceiveTimeout = ReadTimeout;
 		    int totalBytesRead = networkStream.Read(data, offset, len);
 		    // An 8-byte read at offset 0 that starts 0x40 0x06 and ends 0x0A has its leading 0x40
 		    // dropped. The rest moves down one place and 7 is returned. The byte at index 7 is
