@@ -173,7 +173,7 @@ namespace Normevio
 		        
                 for (int i = 0; i < totalBytesRead - 1; i++)
 		            data[i] = data[i + 1];
-		        return (totalBytesRead = totalBytesRead - 1);
+		        return totalBytesRead - 1;
 		    }
 			return totalBytesRead;
 		}
@@ -205,12 +205,11 @@ namespace Normevio
                 
                 if (Log)
                 {
-                    TimeSpan ts = DateTime.Now - startTime;
-                    int timeoutsTime = (int) ts.TotalMilliseconds;
-                    if (timeoutsTime > 1000)
+                    int elapsedMilliseconds = (int)(DateTime.Now - startTime).TotalMilliseconds;
+                    if (elapsedMilliseconds > 1000)
                     {
                         // print event after more than 1 second
-                        Console.WriteLine("Slow reply response time = " + timeoutsTime + " [ms]");
+                        Console.WriteLine("Slow reply response time = " + elapsedMilliseconds + " [ms]");
                     }
                 }
             }
